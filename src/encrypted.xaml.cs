@@ -88,6 +88,7 @@ namespace SafeAsm
 			// the presenter at index N, which LinkFired relies on. Slots past the added pages stay
 			// null.
 			int count = 0;
+			Presenters.Clear();
 			if(ds.GetPage("FileSafe") != null)
 			{
 				Presenters.Add(ds.GetPage("FileSafe").GetPresenter());

@@ -748,9 +748,9 @@ namespace SafeAsm
                     // after SHChangeNotify has returned.
                     IntPtr buffer = Marshal.StringToBSTR(item.Path);
 
-                    // A path ending in ".ueaf" is reported to the shell as a deleted file. Any
+                    // A path ending in ".uea" is reported to the shell as a deleted file. Any
                     // other path is reported as a removed folder.
-                    if (item.Path.EndsWith(".ueaf", StringComparison.CurrentCultureIgnoreCase))
+                    if (item.Path.EndsWith(".uea", StringComparison.CurrentCultureIgnoreCase))
                         SHChangeNotify((UInt32)(SHCNE.SHCNE_DELETE),
                                             (UInt32)(SHCNF.SHCNF_PATHW),
                                             buffer, IntPtr.Zero);
