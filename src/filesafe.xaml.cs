@@ -239,7 +239,7 @@ namespace SafeAsm
 
         /// <summary>
         /// This only stages the removal. Selected items move into FileSafeListForDelete and out of
-        /// the shown list, and nothing is locked or deleted until OnApply2 runs.
+        /// the shown list, and nothing is locked or deleted until OnApplyDeletions runs.
         /// </summary>
         void Delete_Click(object sender, RoutedEventArgs e)
         {
@@ -325,7 +325,7 @@ namespace SafeAsm
                         break;
                     case MessageBoxResult.Yes:
                         if (FileSafeListForDelete != null)
-                            OnApply2(null, null);
+                            OnApplyDeletions(null, null);
                         if (_isDirty)
                             return Apply();
                         break;
@@ -608,7 +608,7 @@ namespace SafeAsm
                 }
                 MyFileSafeList = newlist.ToArray();
             }
-            FocusHelper.Focus(Button_11);
+            FocusHelper.Focus(ListFocusHelperButton);
         }
 
         void Scan_Click(object sender, RoutedEventArgs e)
@@ -725,7 +725,7 @@ namespace SafeAsm
         /// stops at the first exception; items already handled stay deleted, and ResetData in the
         /// catch rebuilds the list from the stored records.
         /// </summary>
-        void OnApply2(object sender, RoutedEventArgs e)
+        void OnApplyDeletions(object sender, RoutedEventArgs e)
         {
             if (DifferentUserLogged) return;
             DataSource ds = (DataSource)DataContext;
@@ -768,7 +768,7 @@ namespace SafeAsm
                 InfraTools.ShowError(null, error);
                 ResetData();
             }
-            FocusHelper.Focus(Button_11);
+            FocusHelper.Focus(ListFocusHelperButton);
         }
     }
 
