@@ -157,9 +157,9 @@ namespace SafeAsm
 		public virtual bool WillActivate()
 		{
 			// This also needs Initialize to have run first.
-			DataSource c = (DataSource)DataContext;
+			DataSource ds = (DataSource)DataContext;
 			// disable the button all together, when the user is not enrolled
-		    if (!c.IsUserEnrolled)
+		    if (!ds.IsUserEnrolled)
             {
                 return false;
             }

@@ -355,11 +355,11 @@ namespace SafeAsm
 
         public BitmapSource GetIcon()
         {
-            BitmapImage b = new BitmapImage();
-            b.BeginInit();
-            b.UriSource = new Uri(Skin.GetSkinPath() + "/caflsafe.png", UriKind.RelativeOrAbsolute);
-            b.EndInit();
-            return b; 
+            BitmapImage icon = new BitmapImage();
+            icon.BeginInit();
+            icon.UriSource = new Uri(Skin.GetSkinPath() + "/caflsafe.png", UriKind.RelativeOrAbsolute);
+            icon.EndInit();
+            return icon; 
         }
 
         public PagePresenter GetPresenter()
@@ -499,10 +499,10 @@ namespace SafeAsm
             bool Dirty = false;
             foreach (MyFileSafeRecord record in RecordList)
             {
-                byte[] g = ds.IdentifiedUser.GetFileSafeGuid(record.mPath);
+                byte[] guid = ds.IdentifiedUser.GetFileSafeGuid(record.mPath);
                 MyFileSafeItem item = new MyFileSafeItem(record.mPath, record.mGuid, record.mBackupPasswordUpdated, false);
                 bool add = true;
-                if (InfraTools.IsByteArrayEqual(g, record.mGuid))
+                if (InfraTools.IsByteArrayEqual(guid, record.mGuid))
                 {
                     if (!record.mBackupPasswordUpdated)
                     {
@@ -584,11 +584,11 @@ namespace SafeAsm
                 // this path can still be recognised. Its list item is then updated in place
                 // instead of a second entry being added. If that old guid matches no listed item,
                 // nothing is added here.
-                byte[] g = ds.IdentifiedUser.GetFileSafeGuid(dialog.FileName);
+                byte[] oldGuid = ds.IdentifiedUser.GetFileSafeGuid(dialog.FileName);
                 byte[] guid = ds.IdentifiedUser.CreateFileSafe(dialog.FileName);
                 List<MyFileSafeItem> newlist = new List<MyFileSafeItem>(MyFileSafeList);
                 MyFileSafeItem item = new MyFileSafeItem(dialog.FileName, guid, true, true);
-                if (g == null)
+                if (oldGuid == null)
                 {
                     newlist.Add(item);   
                 }
@@ -596,7 +596,7 @@ namespace SafeAsm
                 {
                     foreach (MyFileSafeItem oitem in newlist)
                     {
-                        if (InfraTools.IsByteArrayEqual(oitem.Guid, g))
+                        if (InfraTools.IsByteArrayEqual(oitem.Guid, oldGuid))
                         {
                             oitem.Guid = guid;
                             oitem.Path = dialog.FileName;
