@@ -244,7 +244,6 @@ namespace SafeAsm
         void Delete_Click(object sender, RoutedEventArgs e)
         {
             if (DifferentUserLogged) return;
-            DataSource ds = (DataSource)DataContext;
             try
             {
                 if (MyFileSafeListView.SelectedItems.Count == 0)
@@ -668,7 +667,6 @@ namespace SafeAsm
 
         void OnApply(object sender, RoutedEventArgs e)
         {
-            DataSource ds = (DataSource)DataContext;
             // IsDirty stays true when Apply rejects the input, so the Apply button remains
             // enabled.
             IsDirty = !Apply();
